@@ -88,9 +88,10 @@ namespace Verse
             if (modSettings == null)
             {
                 modSettings = new T();
-                if (File.Exists(SettingsFilePath(typeof(T))))
+                string path = SettingsFilePath(typeof(T));
+                if (File.Exists(path))
                 {
-                    Scribe.Read(SettingsFilePath(typeof(T)), modSettings.ExposeData);
+                    Scribe.Read(path, modSettings.ExposeData);
                 }
             }
 
