@@ -358,7 +358,7 @@ namespace PajamaShift
         /// </summary>
         private static void RemoveFromCurrentHolder(Thing thing)
         {
-            if (thing.ParentHolder is ThingOwner owner)
+            if (thing.holdingOwner is ThingOwner owner)
             {
                 owner.Remove(thing);
                 return;

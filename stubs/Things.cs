@@ -31,7 +31,10 @@ namespace Verse
         public Map Map { get; internal set; }
         public bool Spawned => Map != null;
         public bool Destroyed { get; set; }
-        public IThingHolder ParentHolder { get; internal set; }
+        public ThingOwner holdingOwner;
+
+        /// <summary>The holder that owns the ThingOwner this thing is in, not the ThingOwner.</summary>
+        public IThingHolder ParentHolder => holdingOwner?.Owner;
 
         public void DeSpawn(DestroyMode mode = DestroyMode.Vanish)
         {
@@ -46,37 +49,39 @@ namespace Verse
         ThingOwner GetDirectlyHeldThings();
     }
 
-    public class ThingOwner : IThingHolder
+    public class ThingOwner
     {
         private readonly List<Thing> innerList = new List<Thing>();
+
+        public ThingOwner(IThingHolder owner)
+        {
+            Owner = owner;
+        }
+
+        public IThingHolder Owner { get; }
 
         public int Count => innerList.Count;
 
         public Thing this[int index] => innerList[index];
-
-        public ThingOwner GetDirectlyHeldThings()
-        {
-            return this;
-        }
 
         /// <summary>
         /// Refuses a thing that lies on a map or is held elsewhere.
         /// </summary>
         public bool TryAdd(Thing item, bool canMergeWithExistingStacks = true)
         {
-            if (item.Spawned || item.ParentHolder != null)
+            if (item.Spawned || item.holdingOwner != null)
             {
                 return false;
             }
 
             innerList.Add(item);
-            item.ParentHolder = this;
+            item.holdingOwner = this;
             return true;
         }
 
         public bool Remove(Thing item)
         {
-            item.ParentHolder = null;
+            item.holdingOwner = null;
             return innerList.Remove(item);
         }
     }
@@ -145,7 +150,12 @@ namespace RimWorld
     /// </summary>
     public class Building_Container : Building, IThingHolder
     {
-        public ThingOwner innerContainer = new ThingOwner();
+        public ThingOwner innerContainer;
+
+        public Building_Container()
+        {
+            innerContainer = new ThingOwner(this);
+        }
 
         public ThingOwner GetDirectlyHeldThings()
         {
@@ -172,10 +182,16 @@ namespace RimWorld
 
         /// <summary>
         /// Takes the piece off the map and puts it on; a worn piece sharing a layer with it is
-        /// taken off and, when asked, dropped near the pawn.
+        /// taken off and, when asked, dropped near the pawn. A piece still held in a container is
+        /// refused.
         /// </summary>
         public void Wear(Apparel newApparel, bool dropReplacedApparel = true, bool locked = false)
         {
+            if (newApparel.holdingOwner != null)
+            {
+                return;
+            }
+
             if (newApparel.Spawned)
             {
                 newApparel.DeSpawn();

@@ -102,7 +102,7 @@ namespace PajamaShift.Tests
 
         public static string At(Thing thing)
         {
-            return thing.Spawned ? thing.Position.ToString() : thing.ParentHolder is ThingOwner ? "held" : "nowhere";
+            return thing.Spawned ? thing.Position.ToString() : thing.holdingOwner != null ? "held" : "nowhere";
         }
     }
 }
