@@ -2,8 +2,8 @@
  * Stores the chosen outfit policy as an ID plus a label and looks it up in the current game's
  * outfit database. The database is reached only through reflection by member name (outfitDatabase,
  * AllOutfits, uniqueId, label, filter), so outfits are passed around as plain objects. Lookup
- * tries the ID first, then a label match that ignores case, and returns null when neither matches
- * or no game is loaded.
+ * takes the ID's outfit when its label agrees, else a label match that ignores case, else the ID's
+ * outfit, and returns null when neither matches or no game is loaded.
  */
 using RimWorld;
 using Verse;
@@ -31,14 +31,14 @@ namespace PajamaShift
         public object GetSelectedOutfit()
         {
             object outfitById = VanillaOutfitUtility.GetOutfitById(SelectedPajamaOutfitId);
-            if (outfitById != null)
+            if (outfitById != null && (string.IsNullOrWhiteSpace(SelectedPajamaOutfitLabel) || string.Equals(VanillaOutfitUtility.GetOutfitLabel(outfitById), SelectedPajamaOutfitLabel, System.StringComparison.OrdinalIgnoreCase)))
             {
                 return outfitById;
             }
 
             if (!string.IsNullOrWhiteSpace(SelectedPajamaOutfitLabel))
             {
-                return VanillaOutfitUtility.GetAllOutfits().FirstOrDefault(outfit => string.Equals(VanillaOutfitUtility.GetOutfitLabel(outfit), SelectedPajamaOutfitLabel, System.StringComparison.OrdinalIgnoreCase));
+                return VanillaOutfitUtility.GetAllOutfits().FirstOrDefault(outfit => string.Equals(VanillaOutfitUtility.GetOutfitLabel(outfit), SelectedPajamaOutfitLabel, System.StringComparison.OrdinalIgnoreCase)) ?? outfitById;
             }
 
             return null;

@@ -66,13 +66,16 @@ namespace PajamaShift.Tests
         }
 
         [Fact]
-        public void ThePolicyIsFoundByIdThenByLabelIgnoringCaseAndNotWhenDisabled()
+        public void ThePolicyIsFoundByLabelIgnoringCaseWhereTheIdNamesAnotherThenByIdAndNotWhenDisabled()
         {
             World world = new World();
             PajamaShiftSettings settings = PajamaShiftMod.Settings;
 
             settings.SelectedPajamaOutfitId = 2;
             settings.SelectedPajamaOutfitLabel = "Sleepwear";
+            Assert.Same(world.SleepwearPolicy, settings.GetSelectedOutfit());
+
+            settings.SelectedPajamaOutfitLabel = "Renamed";
             Assert.Equal("Worker", ((ApparelPolicy)settings.GetSelectedOutfit()).label);
 
             settings.SelectedPajamaOutfitId = 99;
