@@ -80,16 +80,15 @@ namespace PajamaShift
 
                 foreach (object outfit in vanillaOutfits)
                 {
-                    object capturedOutfit = outfit;
-                    string label = VanillaOutfitUtility.GetOutfitLabel(capturedOutfit);
-                        options.Add(new FloatMenuOption(label, delegate
-                        {
-                            // Both the ID and the label are stored so the label can still match an
-                            // outfit in a game where the ID differs.
-                            Settings.SelectedPajamaOutfitId = VanillaOutfitUtility.GetOutfitId(capturedOutfit);
-                            Settings.SelectedPajamaOutfitLabel = label;
-                            WriteSettings();
-                        }));
+                    string label = VanillaOutfitUtility.GetOutfitLabel(outfit);
+                    options.Add(new FloatMenuOption(label, delegate
+                    {
+                        // Both the ID and the label are stored so the label can still match an
+                        // outfit in a game where the ID differs.
+                        Settings.SelectedPajamaOutfitId = VanillaOutfitUtility.GetOutfitId(outfit);
+                        Settings.SelectedPajamaOutfitLabel = label;
+                        WriteSettings();
+                    }));
                 }
 
                 Find.WindowStack.Add(new FloatMenu(options));
